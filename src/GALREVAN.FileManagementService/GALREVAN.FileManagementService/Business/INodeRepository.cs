@@ -1,0 +1,9 @@
+namespace GALREVAN.FileManagementService.Business;
+
+public interface INodeRepository
+{
+}
+
+public class NodeRepository : INodeRepository
+{
+}

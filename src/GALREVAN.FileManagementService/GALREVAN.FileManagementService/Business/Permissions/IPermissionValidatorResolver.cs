@@ -1,0 +1,9 @@
+namespace GALREVAN.FileManagementService.Business.Permissions;
+
+public interface IPermissionValidatorResolver
+{
+}
+
+public class PermissionValidatorResolver : IPermissionValidatorResolver
+{
+}

@@ -1,0 +1,5 @@
+namespace GALREVAN.FileManagementService.Business.RelatedFiles;
+
+public class FileRepository : IFileRepository
+{
+}

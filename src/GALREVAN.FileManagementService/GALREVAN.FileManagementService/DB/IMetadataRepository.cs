@@ -1,0 +1,5 @@
+namespace GALREVAN.FileManagementService.DB;
+
+public interface IMetadataRepository
+{
+}

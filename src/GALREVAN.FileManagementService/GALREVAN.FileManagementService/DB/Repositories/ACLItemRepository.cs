@@ -1,0 +1,5 @@
+namespace GALREVAN.FileManagementService.DB.Repositories;
+
+public class ACLItemRepository : IACLItemRepository
+{
+}

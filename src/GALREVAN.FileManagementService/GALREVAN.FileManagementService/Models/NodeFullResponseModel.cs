@@ -1,0 +1,7 @@
+using GALREVAN.FileManagementService.Entities;
+
+namespace GALREVAN.FileManagementService.Models;
+
+public class NodeFullResponseModel : NodeBase
+{
+}

@@ -1,0 +1,5 @@
+namespace GALREVAN.FileManagementService.Models.QueryModels;
+
+public class RelationQueryModel
+{
+}

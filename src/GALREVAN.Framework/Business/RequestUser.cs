@@ -1,0 +1,6 @@
+namespace GALREVAN.Framework.Business;
+
+public class RequestUser
+{
+    public Guid UserId { get; set; }
+}
