@@ -76,7 +76,7 @@ namespace GALREVAN.NodeMng.Business
         public virtual async Task<int> CountAllAsync(IEnumerable<Guid> applicationIds, FlatNodeQueryModel queryModel)
         {
             var conditionParameters = new Dictionary<string, object>();
-            var conditionExpression = BuildQueryExpression(null, queryModel, conditionParameters);
+            var conditionExpression = BuildQueryExpression(applicationIds, queryModel, conditionParameters);
             var tableExpression = $"{NodeEntityTableName} n";
 
             using var conn = GetConnection(applicationIds.First());
@@ -125,7 +125,7 @@ namespace GALREVAN.NodeMng.Business
             }
             if (!String.IsNullOrEmpty(query.CompletePath))
             {
-                result += " AND [CompletePath] LIKE '%' + @CompletePath + '%'";
+                result += " AND [CompletePath] LIKE '%' || @CompletePath || '%'";
                 conditionParameters.TryAdd("@CompletePath", query.CompletePath);
             }
 
