@@ -143,6 +143,10 @@ public class FlatNodeServiceTests : IDisposable
         var all = await service.GetAllAsync([_applicationId, otherApplicationId], new FlatNodeQueryModel());
         Assert.Equal(["m", "n5", "n4", "n3", "n2", "n1"], all.Content.Select(x => x.Name));
         Assert.Equal((6, 1, 20), (all.TotalRecords, all.CurrentPage, all.PageSize));
+
+        var filtered = await service.GetAllAsync([_applicationId, otherApplicationId], new FlatNodeQueryModel { ParentId = Guid.Empty, CompletePath = "x" });
+        Assert.Equal(0, filtered.TotalRecords);
+        Assert.Empty(filtered.Content);
     }
 
     [Fact]
@@ -155,6 +159,7 @@ public class FlatNodeServiceTests : IDisposable
 
         Assert.Equal(2, await service.CountAllAsync(_applicationId, new FlatNodeQueryModel()));
         Assert.Equal(3, await service.CountAllAsync([_applicationId, otherApplicationId], new FlatNodeQueryModel()));
+        Assert.Equal(0, await service.CountAllAsync(_applicationId, new FlatNodeQueryModel { ParentId = Guid.NewGuid() }));
     }
 
     [Fact]

@@ -95,7 +95,7 @@ namespace GALREVAN.NodeMng.Business
             query.PageSize ??= 20;
             query.CurrentPage ??= 1;
             var conditionParameters = new Dictionary<string, object>();
-            var conditionExpression = BuildQueryExpression(applicationId, query, conditionParameters);
+            var conditionExpression = BuildQueryExpression(new[] { applicationId }, query, conditionParameters);
             var sortExpression = BuildSortExpression(query);
 
             using var conn = GetConnection(applicationId);
@@ -111,9 +111,9 @@ namespace GALREVAN.NodeMng.Business
         {
             return base.BuildSortExpression(queryModel);
         }
-        protected virtual string BuildQueryExpression(Guid applicationId, FlatNodeQueryModel query, Dictionary<string, object> conditionParameters)
+        protected virtual string BuildQueryExpression(IEnumerable<Guid> applicationIds, FlatNodeQueryModel query, Dictionary<string, object> conditionParameters)
         {
-            var result = base.BuildQueryExpression(new[] { applicationId }, query, conditionParameters);
+            var result = base.BuildQueryExpression(applicationIds, query, conditionParameters);
             if (query.ParentId != null && query.ParentId != Guid.Empty)
             {
                 result += " AND [ParentId]=@ParentId";
