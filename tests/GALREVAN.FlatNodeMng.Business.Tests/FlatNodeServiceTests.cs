@@ -126,6 +126,9 @@ public class FlatNodeServiceTests : IDisposable
         Assert.Equal(["root", "other"], await Names(new FlatNodeQueryModel { ParentId = Guid.Empty }));
         Assert.Equal(["other", "root"], await Names(new FlatNodeQueryModel { ParentId = Guid.Empty, Sort = "Name" }));
         Assert.Equal(["a", "b"], await Names(new FlatNodeQueryModel { CompletePath = "oot/" }));
+
+        await SaveAsync(service, _applicationId, Enumerable.Range(0, 21).Select(i => new NodeEntity { ParentId = root.Id, SortOrder = 10 + i }).ToArray());
+        Assert.Equal(23, (await Names(new FlatNodeQueryModel { ParentId = root.Id })).Count());
     }
 
     [Fact]

@@ -92,7 +92,7 @@ namespace GALREVAN.NodeMng.Business
         }
         public virtual async Task<IEnumerable<BaseIdEntity>> ListIdObjectsAsync(Guid applicationId, FlatNodeQueryModel query)
         {
-            query.PageSize ??= 20;
+            var pageSize = query.PageSize ?? int.MaxValue;
             query.CurrentPage ??= 1;
             var conditionParameters = new Dictionary<string, object>();
             var conditionExpression = BuildQueryExpression(new[] { applicationId }, query, conditionParameters);
@@ -100,7 +100,7 @@ namespace GALREVAN.NodeMng.Business
 
             using var conn = GetConnection(applicationId);
             var tableExpression = $"{NodeEntityTableName} n";
-            return await conn.GetListAsync<BaseIdEntity>(tableExpression, "n.Id, n.ApplicationId", conditionExpression, conditionParameters, query.CurrentPage!.Value, query.PageSize!.Value, sortExpression);
+            return await conn.GetListAsync<BaseIdEntity>(tableExpression, "n.Id, n.ApplicationId", conditionExpression, conditionParameters, query.CurrentPage!.Value, pageSize, sortExpression);
         }
 
         public virtual async Task<IEnumerable<NodeEntity>> ListAllAsync(Guid applicationId, FlatNodeQueryModel queryModel)
