@@ -20,7 +20,7 @@ namespace GALREVAN.NodeMng.Business
         public FlatNodeV25Repository(
             FileMngDataContext dbContext,
             ICacheService cacheService,
-            IDbConectionStringResolver dbConnectionStringResolver
+            IDbConnectionStringResolver dbConnectionStringResolver
             )
             : base(dbContext, cacheService, dbConnectionStringResolver)
         {
