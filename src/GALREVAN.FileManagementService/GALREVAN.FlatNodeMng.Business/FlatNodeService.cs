@@ -120,15 +120,15 @@ namespace GALREVAN.NodeMng.Business
 
         public virtual async Task<NodeFullResponseModel?> DeleteAsync(Guid applicationId, Guid nodeId, RequestUser actor)
         {
-            var exits = await _flatNodeRepository.FindAsync(applicationId, nodeId);
-            if (exits is null)
+            var existingNode = await _flatNodeRepository.FindAsync(applicationId, nodeId);
+            if (existingNode is null)
             {
                 throw new ArgumentException("NodeNotFound");
             }
 
             if (_nodeBeforeDeletedInterceptors is not null && _nodeBeforeDeletedInterceptors.Any())
                 foreach (var interceptor in _nodeBeforeDeletedInterceptors.OrderBy(x => x.Order))
-                    await interceptor.Intercept(applicationId, exits, actor);
+                    await interceptor.Intercept(applicationId, existingNode, actor);
 
             var node = await _flatNodeRepository.DeleteAsync(applicationId, nodeId);
 
