@@ -35,14 +35,12 @@ namespace GALREVAN.NodeMng.Business
 
         public virtual async Task<IEnumerable<NodeEntity>> SaveAsync(Guid applicationId, IEnumerable<NodeEntity> nodes, Guid? actorId)
         {
-            var result = await SaveAsync(applicationId, nodes, refreshCache: true, shouldUpdateChildrenCompletePath: false, actorId);
-            return result;
+            return await SaveAsync(applicationId, nodes, refreshCache: true, shouldUpdateChildrenCompletePath: false, actorId);
         }
 
         public virtual async Task<IEnumerable<NodeEntity>> SaveAsync(Guid applicationId, IEnumerable<NodeEntity> nodes, bool refreshCache, Guid? actorId)
         {
-            var result = await SaveAsync(applicationId, nodes, refreshCache: true, shouldUpdateChildrenCompletePath: false, actorId);
-            return result;
+            return await SaveAsync(applicationId, nodes, refreshCache: true, shouldUpdateChildrenCompletePath: false, actorId);
         }
 
         public virtual Task<Pagination<NodeEntity>> GetAllAsync(Guid applicationId, FlatNodeQueryModel queryModel)
